@@ -195,6 +195,7 @@ namespace KNmPiangBD.Tests
             using (Conexion s = new Conexion())
             {
                 s.Componente.ActualizarSalidas("NM001");
+                Assert.Equal("Código de programa vacío", Assert.Throws<COMException>(() => s.Componente.ActualizarSalidas("")).Message);
             }
         }
 
