@@ -80,7 +80,12 @@ namespace KNmPiangBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            IKNmPiangWCF previous = com;
             com = new ServiceWrapper<IKNmPiangWCF>(valueA, valueB).Channel;
+            // The replaced channel may hold a lost session, where Close could throw or wait, so it
+            // is aborted.
+            if (previous != null)
+                ((IClientChannel)previous).Abort();
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -676,8 +681,8 @@ namespace KNmPiangBD
         #endregion
 
         /// <summary>
-        /// Closes the channel of the most recent Set_Appserver call; channels it replaced earlier
-        /// are not closed here.
+        /// Closes the channel of the most recent Set_Appserver call; Set_Appserver has already
+        /// aborted the channels it replaced.
         /// </summary>
         public void Dispose()
         {

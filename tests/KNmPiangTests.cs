@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -278,10 +279,12 @@ namespace KNmPiangBD.Tests
             using (Conexion s = new Conexion())
             {
                 Agregar(s.Componente, "perdida", "uno");
+                IClientChannel perdido = (IClientChannel)typeof(KNmPiang).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Componente);
                 s.Reiniciar();
                 int leidos;
                 Assert.Equal("uno", Leer(s.Componente, "perdida", -1, out leidos));
                 Assert.Equal(1, leidos);
+                Assert.Equal(CommunicationState.Closed, perdido.State);
             }
         }
 
