@@ -18,7 +18,7 @@ namespace KNmPiangBD
     [ComVisible(true)]
     public interface IKNmPiang
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String host, String port);
         Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         Int32 Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -48,8 +48,8 @@ namespace KNmPiangBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_host;
+        private String g_port;
 
 
         public KNmPiang()
@@ -65,7 +65,7 @@ namespace KNmPiangBD
         private void InicializaServer()
         {
             // Replaces the channel held in com, so any retry that follows runs on the new session.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin turns communication and timeout errors into a 0 result, so a reconnect
             // that cannot reach the server does not throw here. The retried call that follows then
             // fails on its own.
@@ -75,13 +75,13 @@ namespace KNmPiangBD
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String host, String port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             IKNmPiangWCF previous = com;
-            com = new ServiceWrapper<IKNmPiangWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPiangWCF>(host, port).Channel;
             // The replaced channel may hold a lost session, where Close could throw or wait, so it
             // is aborted.
             if (previous != null)
