@@ -512,8 +512,7 @@ namespace KNmPiangBD
             try
             {
                 Object[] pParam = (Object[])pDataIN;
-                Int32 result = com.GenerarRMT(pParam);
-                return result;
+                return com.GenerarRMT(pParam);
             }
             catch (FaultException Fault)
             {
