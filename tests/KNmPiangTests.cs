@@ -53,7 +53,7 @@ namespace KNmPiangBD.Tests
         }
     }
 
-    public class JobsTests
+    public class CallTests
     {
         private static void Agregar(KNmPiang c, string proveedor, params string[] registros)
         {
